@@ -155,7 +155,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
 		/// <param name="overrideUnit"></param>
 		/// <param name="addUnitToBiodeg"></param>
 		/// <returns></returns>
-		public static ToolboxData ToToolboxData(this I6Range rangeValue, IUCLID6FieldMappingRecord mapping, IUnitInfo overrideUnit, bool addUnitToBiodeg)
+		public static ToolboxData ToToolboxData(this I6Range rangeValue, IUCLID6FieldMappingRecord mapping, IUnitInfo overrideUnit = null, bool addUnitToBiodeg = false)
 		{
 			//Unit
 			IUnitInfo u = rangeValue.Unit != null && (rangeValue.Unit.Code != null || rangeValue.Unit.Other != null) ? ToToolboxUnit(rangeValue.Unit, mapping) : NoUnit.UnknownDataType;

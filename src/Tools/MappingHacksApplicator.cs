@@ -114,7 +114,8 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
 					&& (valueField.ExpandEndpointPath == null || valueField.ExpandEndpointPath == "% Degradation") ?
 						StructureMapContainer.Container.GetInstance<RENDALOR.UoM.Interfaces.IFamilyGroup>().FamilyByNameThrow("Biodegradability (%)").BaseUnit : null;
 
-				dataPoint = new IUCLIDImportEndpointStudyRecord(new ToolboxData(dataPoint.Value, overrideUnit), dataPoint.Metadata, dataPoint);
+				if (overrideUnit != null)
+					dataPoint = new IUCLIDImportEndpointStudyRecord(new ToolboxData(dataPoint.Value, overrideUnit), dataPoint.Metadata, dataPoint);
 			}
 			//EC3 implementation
 			if (isSkinSensitisation)

@@ -352,6 +352,16 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
 
         public static InputSubstance ToInputSubstance(this TestMaterial testMaterial, Iuclid6RestApiClient client, string dossierUUID, string substanceUUID, string iuclidVersion)
         {
+            // An empty compositionUUID is passed here. PrepareIUDLICIdsList ignores it in any case.
+            return testMaterial.ToInputSubstance(referenceSubstanceUUID => referenceSubstanceUUID.ToInputSubstance(client, dossierUUID, substanceUUID, ""), dossierUUID);
+        }
+
+        /// <summary>
+        /// Converts a test material into a toolbox input substance whose components are the
+        /// reference substances that referenceSubstanceUUIDToInputSubstance gives for their UUIDs
+        /// </summary>
+        public static InputSubstance ToInputSubstance(this TestMaterial testMaterial, Func<string, InputSubstance> referenceSubstanceUUIDToInputSubstance, string dossierUUID)
+        {
             var comp = new Composition<AbstractSubstance<string, string>, string>();
             if (testMaterial?.Composition?.CompositionList != null)
             {
@@ -370,9 +380,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
                         if (string.Compare("IMPURITY", type, true) == 0)
                             componentType = Toolbox.General.Substance.Connectivity.ComponentType.Impurity;
                     }
-                    // An empty compositionUUID is passed here. PrepareIUDLICIdsList ignores it in
-                    // any case.
-                    var rec = new CompositionRecord<AbstractSubstance<string, string>, string>(Toolbox.Server.Business.IUCLID6RestApiClient.Tools.RestAPIClientTools.KeyToUUID(item.ReferenceSubstance).ToInputSubstance(client, dossierUUID, substanceUUID, ""));
+                    var rec = new CompositionRecord<AbstractSubstance<string, string>, string>(referenceSubstanceUUIDToInputSubstance(Toolbox.Server.Business.IUCLID6RestApiClient.Tools.RestAPIClientTools.KeyToUUID(item.ReferenceSubstance)));
                     comp.AddComponent(componentType, rec);
                 }
             }

@@ -72,11 +72,11 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.ViewModel
                 {
                     Clauses.Add(new TextClauseViewModel((clause) => { Clauses.Remove(clause); }, IsStrict)
                     {
-                        // ExactMatch wins over BeginsWith, and Contains is used when neither is
+                        // ExactMatch wins over StartsWith, and Contains is used when neither is
                         // set. IsContainsMatch is never read.
                         MetadataName = this.MetadataLabel,
                         Operand = this.IsExactMatch ? TextClauseViewModel.StringMatchingOperand.ExactMatch :
-                                  this.IsStartsWithMatch ? TextClauseViewModel.StringMatchingOperand.BeginsWith : TextClauseViewModel.StringMatchingOperand.Contains,
+                                  this.IsStartsWithMatch ? TextClauseViewModel.StringMatchingOperand.StartsWith : TextClauseViewModel.StringMatchingOperand.Contains,
                         MetadataValue = this.MetadataValue
                     });
                 }

@@ -54,12 +54,14 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.ViewModel
         }
 
         /// <summary>
-        /// The between operands show both bounds, for example "... 10 and 20 mg". Other operands
-        /// show only Value. A null Unit leaves a trailing space.
+        /// A strict clause starts with "must have value for [name] and ". The between operands
+        /// show both bounds, for example "... 10 and 20 mg". Other operands show only Value. A null
+        /// Unit leaves a trailing space.
         /// </summary>
         public override string ToString()
         {
-            return $"{this.MetadataName} {this.Operand.ToHumanReadable()} " +
+            return (IsStrict ? "must have value for " + MetadataName + " and " : "") +
+                    $"{this.MetadataName} {this.Operand.ToHumanReadable()} " +
                     (Operand is RENDALOR.SearchQueries.Parameter.ParameterOperand.BetweenExclusive or RENDALOR.SearchQueries.Parameter.ParameterOperand.BetweenInclusive
                     ? $"{this.Value} and {this.AuxValue}" 
                     : this.Value.ToString()) + " " + Unit;

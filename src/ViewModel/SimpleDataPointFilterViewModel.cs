@@ -139,19 +139,20 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.ViewModel
         }
 
         /// <summary>
-        /// Expects every child of the clause to be a TextClauseViewModel; the Cast throws on a
-        /// nested logical clause such as the one built for "other:" values.
+        /// A text child checks the item with its value; a nested logical clause, as built for
+        /// "other:" values, checks the "other:" item.
         /// </summary>
         public static void SetCheckedClauses(ObservableCollection<CheckableStringItem> lst, LogicalClauseViewModel clause)
         {
             // A HashSet makes duplicate values harmless; items whose text is absent are unchecked.
             HashSet<string> metadataVals = new HashSet<string>(
                 clause._clauses
-                .Cast<TextClauseViewModel>()
+                .OfType<TextClauseViewModel>()
                 .Select(x => x.MetadataValue));
+            bool otherChecked = clause._clauses.Any(x => x is LogicalClauseViewModel);
             foreach (var it in lst)
             {
-                it.IsChecked = metadataVals.Contains(it.Text);
+                it.IsChecked = metadataVals.Contains(it.Text) || (otherChecked && it.Text.StartsWith("other:"));
             }
         }
 
