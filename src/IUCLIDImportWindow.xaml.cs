@@ -680,6 +680,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard
             if (Directory.Exists(@"D:\"))
                 File.WriteAllText(@"D:\IUCLIDImportLog.txt", Iuclid6RestApiClient.requestLogString);
 
+            logger(stats.ToString());
             return importResult;
         }
 
