@@ -1,5 +1,6 @@
 // The host stand-in program, the start: it composes the wizard plug-in through MEF over the
-// wizard's assembly and the host's own service exports, as the Toolbox client does, and shows it.
+// wizard's assembly and the host's own service exports, as the Toolbox client does, and shows it,
+// again after each finished import.
 // "filter" shows the data filter editor instead, "clauses" the clause editor.
 using System;
 using System.ComponentModel.Composition.Hosting;
@@ -30,7 +31,8 @@ namespace ToolboxHost
                         new Window { Title = "Data point filter", Width = 600, Height = 500, Content = new DataPointFilter { DataContext = new DataPointFilterClausesListViewModel() } }.ShowDialog();
                         break;
                     default:
-                        container.GetExportedValue<IUCLIDImportWindow>().ShowDialog();
+                        // a fresh wizard after each finished import, so the new database can be updated
+                        while (container.GetExportedValue<IUCLIDImportWindow>().ShowDialog() == true) { }
                         break;
                 }
             }
