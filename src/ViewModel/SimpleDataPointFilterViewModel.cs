@@ -227,6 +227,15 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.ViewModel
             return null;
         }
 
+        /// <summary>
+        /// A group is strict when all its leaves are; ClauseFromList gives them one strictness.
+        /// </summary>
+        public static bool IsStrictInDepth(BaseClauseViewModel clause)
+        {
+            LogicalClauseViewModel group = clause as LogicalClauseViewModel;
+            return group == null ? clause.IsStrict : group._clauses.All(IsStrictInDepth);
+        }
+
         public BaseClauseViewModel Clause
         {
             get {
@@ -256,7 +265,8 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.ViewModel
             }
             set {
                 // Groups are matched by field name, not position; a missing group means all items
-                // of that field are accepted.
+                // of that field are accepted. A restored group's strictness gives back its
+                // "import if not set" choice.
                 LogicalClauseViewModel logClause = value as LogicalClauseViewModel;
 
                 LogicalClauseViewModel rel = logClause._clauses.FirstOrDefault(x => MetadataNameInDepth(x) == "Reliability") as LogicalClauseViewModel;
@@ -264,19 +274,28 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.ViewModel
                 LogicalClauseViewModel purposeFlag = logClause._clauses.FirstOrDefault(x => MetadataNameInDepth(x) == "Purpose flag") as LogicalClauseViewModel;
 
                 if (rel != null)
+                {
                     SetCheckedClauses(ReliabiltyItems, rel);
+                    ImportReliabiltyIfNotSet = !IsStrictInDepth(rel);
+                }
 
                 // The All flag is assigned after the items are checked, so a restored group leaves
                 // its field filtered.
                 AllReliabiltyItemsChecked = rel == null;
 
                 if (studyresult != null)
+                {
                     SetCheckedClauses(StudyResultTypeItems, studyresult);
+                    ImportStudyResultTypeIfNotSet = !IsStrictInDepth(studyresult);
+                }
 
                 AllStudyResultTypeItemsChecked = studyresult == null;
 
                 if (purposeFlag != null)
+                {
                     SetCheckedClauses(PurposeFlagItems, purposeFlag);
+                    ImportPurposeFlagIfNotSet = !IsStrictInDepth(purposeFlag);
+                }
 
                 AllPurposeFlagItemsChecked = purposeFlag == null;
 

@@ -64,6 +64,7 @@ namespace IUCLIDImportWizard.Tests
             var filter = NewFilter();
             filter.AllReliabiltyItemsChecked = false;
             Check(filter.ReliabiltyItems, "2 (reliable with restrictions)", "other:");
+            filter.ImportReliabiltyIfNotSet = true;
             filter.AllStudyResultTypeItemsChecked = false;
             Check(filter.StudyResultTypeItems, "experimental study");
 
@@ -74,6 +75,8 @@ namespace IUCLIDImportWizard.Tests
             Assert.Equal(new[] { "experimental study" }, Checked(restored.StudyResultTypeItems));
             Assert.Empty(Checked(restored.PurposeFlagItems));
             Assert.Equal((false, false, true), (restored.AllReliabiltyItemsChecked, restored.AllStudyResultTypeItemsChecked, restored.AllPurposeFlagItemsChecked));
+            Assert.Equal((true, false), (restored.ImportReliabiltyIfNotSet, restored.ImportStudyResultTypeIfNotSet));
+            Assert.Equal(filter.Clause.SaveToString(), restored.Clause.SaveToString());
         }
     }
 }
