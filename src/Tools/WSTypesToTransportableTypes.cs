@@ -86,7 +86,6 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
         public static IUCLIDImportSubstance ToTransportableSubstance(TestMaterial testMaterial, string testMaterialUUID, string dossierUUID, string substanceUUID, string iuclidVersion, Func<string, IIUCLIDEntityId, InputSubstance> referenceSubstanceUUIDToInputSubstance)
         {
             var inputSubstance = testMaterial.ToInputSubstance(referenceSubstanceUUID => referenceSubstanceUUIDToInputSubstance(referenceSubstanceUUID, null), dossierUUID);
-            inputSubstance.SetIUCLIDntity(testMaterialUUID, IUCLIDIdType.TestMaterial, dossierUUID, testMaterial.Name);
             return new IUCLIDImportSubstance(inputSubstance, null, inputSubstance.IUCLIDEntityId);
         }
 
