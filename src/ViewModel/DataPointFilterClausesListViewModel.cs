@@ -89,7 +89,8 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.ViewModel
                     return;
                 }
                 // The value is parsed with the current culture. An empty second value becomes NaN.
-                if (!Double.TryParse(ParameterControlVm.ExpressionValue, out double val))
+                if (!Double.TryParse(ParameterControlVm.ExpressionValue, out double val)
+                    || !(String.IsNullOrEmpty(ParameterControlVm.ExtraExpressionValue) || Double.TryParse(ParameterControlVm.ExtraExpressionValue, out _)))
                 {
                     MessageBox.Show("Please enter metadata Value.");
                     return;
