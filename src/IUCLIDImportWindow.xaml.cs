@@ -300,7 +300,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard
 
                         if (UUIDsThatAreNotPresent.Any())
                         {
-                            MessageBox.Show(this,"Some UUIDs from the test file are not present on the IUCLID server(copied to clipboard)." + Environment.NewLine + String.Join(Environment.NewLine, UUIDsThatAreNotPresent), "Testing set UUIDs");
+                            Dispatcher.Invoke(() => MessageBox.Show(this,"Some UUIDs from the test file are not present on the IUCLID server(copied to clipboard)." + Environment.NewLine + String.Join(Environment.NewLine, UUIDsThatAreNotPresent), "Testing set UUIDs"));
                             // The clipboard needs an STA thread. A dedicated STA thread is started
                             // and joined, so the copy finishes before filtering goes on.
                             var thread = new Thread(() => Clipboard.SetDataObject(String.Join(Environment.NewLine, UUIDsThatAreNotPresent)));
@@ -646,6 +646,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard
                                     .ClientService
                                     .Client
                                     .IUCLIDImportPacketAsync(session.ImportSessionGuid, adHocTMComposition, new List<IUCLIDImportEndpointStudyRecord>());
+                                writtenToDatabase = commitPacketTMTask.Result.WrittenToDatabase;
                             }
                         }
 
@@ -672,13 +673,24 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard
                 });
             }).ContinueWith(task =>
             {
+                // A failed phase is rethrown here, so the session is not committed.
+                task.GetAwaiter().GetResult();
                 System.Diagnostics.Debug.WriteLine("Client call:  ClientService.Client.CommitIUCLIDImportSessionAsync(session.ImportSessionGuid)");
                 System.Threading.Thread.Sleep(2000);
                 return this.ClientService.Client.CommitIUCLIDImportSessionAsync(session.ImportSessionGuid).Result;
             });
 
             if (Directory.Exists(@"D:\"))
-                File.WriteAllText(@"D:\IUCLIDImportLog.txt", Iuclid6RestApiClient.requestLogString);
+            {
+                try
+                {
+                    File.WriteAllText(@"D:\IUCLIDImportLog.txt", Iuclid6RestApiClient.requestLogString);
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    logger($"Request log not saved: {ex.Message}");
+                }
+            }
 
             logger(stats.ToString());
             return importResult;
@@ -819,9 +831,13 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard
             this.IUCLIDImportWizard.IsEnabled = false;
             List<string> log = new List<string>();
 
+            // The import phases log from parallel worker threads.
             Action<string> logger = (logItem) =>
             {
-                log.Add(logItem);
+                lock (log)
+                {
+                    log.Add(logItem);
+                }
             };
 
             Stopwatch watch = new Stopwatch();
@@ -844,7 +860,18 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard
                         return false;
                     }
                 });
-            IUCLIDImportCommitSessionResult importResult = await task;
+            IUCLIDImportCommitSessionResult importResult;
+            try
+            {
+                importResult = await task;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, "Import failed! " + ex.GetBaseException().Message);
+                this.IUCLIDImportWizard.IsEnabled = true;
+                this.CancelImport = false;
+                return;
+            }
 
             watch.Stop();
 
