@@ -53,7 +53,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.ViewModel
                         clause.LoadFromStream(MS);
                         return clause;
                     }
-                    case 2:
+                    case TextClauseViewModel.textClauseTypeID:
                     {
                         TextClauseViewModel clause = new TextClauseViewModel();
                         clause.LoadFromStream(MS);
@@ -92,7 +92,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.ViewModel
                 // Must match the cases in ReadFromStream: 1 is logical, 2 is text, and any other
                 // type is written as 3.
                 byte typeByte = this is LogicalClauseViewModel ? LogicalClauseViewModel.logicalClauseTypeID : 
-                                this is TextClauseViewModel ? (byte)2 :
+                                this is TextClauseViewModel ? TextClauseViewModel.textClauseTypeID :
                                 NumericalClauseViewModel.numericalClauseTypeID;
                 bw.Write(typeByte);
                 bw.Write(this.IsStrict);

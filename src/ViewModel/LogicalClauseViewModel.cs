@@ -23,7 +23,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.ViewModel
         public LogicalClauseType Logic { get; set; }
 
         /// <summary>
-        /// Must equal both the type byte that ReadFromStream checks and the child tag 1.
+        /// The type byte of a logical clause, also its tag when it is another clause's child.
         /// </summary>
         public const byte logicalClauseTypeID = 1;
 
@@ -58,21 +58,21 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.ViewModel
                     MemoryStream subStream = new MemoryStream(br.ReadBytes(lenOfSubStream));
                     switch (typeOfSubClause)
                     {
-                        case 1:
+                        case logicalClauseTypeID:
                             {
                                 LogicalClauseViewModel clause = new LogicalClauseViewModel();
                                 clause.LoadFromStream(subStream);
                                 _clauses.Add(clause);
                                 break;
                             }
-                        case 3:
+                        case NumericalClauseViewModel.numericalClauseTypeID:
                             {
                                 NumericalClauseViewModel clause = new NumericalClauseViewModel();
                                 clause.LoadFromStream(subStream);
                                 _clauses.Add(clause);
                                 break;
                             }
-                        case 2:
+                        case TextClauseViewModel.textClauseTypeID:
                             {
                                 TextClauseViewModel clause = new TextClauseViewModel();
                                 clause.LoadFromStream(subStream);
@@ -97,8 +97,8 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.ViewModel
                 {
                     // Any child that is neither logical nor text is tagged 3, which matches
                     // SaveToStream in the base class.
-                    ushort typeOfSubClause = _clauses[i] is LogicalClauseViewModel z ? (ushort)1 :
-                                             _clauses[i] is TextClauseViewModel a ? (ushort)2 : (ushort)3;
+                    ushort typeOfSubClause = _clauses[i] is LogicalClauseViewModel ? logicalClauseTypeID :
+                                             _clauses[i] is TextClauseViewModel ? TextClauseViewModel.textClauseTypeID : NumericalClauseViewModel.numericalClauseTypeID;
                     bw.Write(typeOfSubClause);
                     MemoryStream subStream = new MemoryStream();
                     _clauses[i].SaveToStream(subStream);
