@@ -734,7 +734,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard
         {
             if (Equals(this.IUCLIDImportWizard.CurrentPage, this.ImportDatabase))
             {
-                ((this.ConnectSettingsControl.DataContext as IUCLIDServerConnectOptionsViewModel)).ServerURLControlsEnabled = true;
+                (this.ConnectSettingsControl.DataContext as IUCLIDServerConnectOptionsViewModel).ServerURLControlsEnabled = true;
 
                 //ImportDatabase
                 if (_vm.DatabaseSelectionExistingDatabase)
@@ -784,7 +784,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard
                         _vm.IUCLIDServerConnectOptions.Port = source.Port.ToString();
                     }
 
-                    ((this.ConnectSettingsControl.DataContext as IUCLIDServerConnectOptionsViewModel)).ServerURLControlsEnabled = false;
+                    (this.ConnectSettingsControl.DataContext as IUCLIDServerConnectOptionsViewModel).ServerURLControlsEnabled = false;
 
                     this.ConnectionSettingsPage.CanSelectPreviousPage = true;
                     

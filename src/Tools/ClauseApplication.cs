@@ -13,12 +13,12 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
     {
         public static bool ApplyClause(this IUCLIDImportEndpointStudyRecord dataPoint, BaseClauseViewModel clause)
         {
-            if (clause is TextClauseViewModel)
-                return dataPoint.TextClauseApply(clause as TextClauseViewModel);
-            if (clause is NumericalClauseViewModel)
-                return dataPoint.NumericalClauseApply(clause as NumericalClauseViewModel);
-            if (clause is LogicalClauseViewModel)
-                return dataPoint.LogicalClauseApply(clause as LogicalClauseViewModel);
+            if (clause is TextClauseViewModel textClause)
+                return dataPoint.TextClauseApply(textClause);
+            if (clause is NumericalClauseViewModel numericalClause)
+                return dataPoint.NumericalClauseApply(numericalClause);
+            if (clause is LogicalClauseViewModel logicalClause)
+                return dataPoint.LogicalClauseApply(logicalClause);
             throw new System.NotSupportedException("Unsupported clause!");
         }
 

@@ -234,7 +234,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
 					return null;
 				if (dataValueESR.Value is float floatValue)
 				{
-					return new ToolboxData((double)floatValue, DataQualifier.eq, NoUnit.UnknownDataType);
+					return new ToolboxData(floatValue, DataQualifier.eq, NoUnit.UnknownDataType);
 				}
 				else if (dataValueESR.Value is float?)
 				{

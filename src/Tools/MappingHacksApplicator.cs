@@ -110,7 +110,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
 			if (isBiodegradation)
 			{
 				//Feature 13616: Add missing units to biodegradation % values
-				var overrideUnit = addUnitToBiodeg && ((ScalarData)dataPoint.Value).Unit == RENDALOR.UoM.Interfaces.NoUnit.UnknownDataType
+				var overrideUnit = addUnitToBiodeg && dataPoint.Value.Unit == RENDALOR.UoM.Interfaces.NoUnit.UnknownDataType
 					&& (valueField.ExpandEndpointPath == null || valueField.ExpandEndpointPath == "% Degradation") ?
 						StructureMapContainer.Container.GetInstance<RENDALOR.UoM.Interfaces.IFamilyGroup>().FamilyByNameThrow("Biodegradability (%)").BaseUnit : null;
 

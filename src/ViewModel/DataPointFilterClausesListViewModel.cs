@@ -39,7 +39,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.ViewModel
             this.AddClauseCommand = new DelegateCommand(this.AddClause);
             ParameterControlVm = new VM_Parameters();
             // Offers every operand except Invalid.
-            ParameterControlVm.OperandTypes = ((ParameterOperand[])Enum.GetValues(typeof(ParameterOperand))).Cast<ParameterOperand>().Where(x=>x!=ParameterOperand.Invalid);
+            ParameterControlVm.OperandTypes = ((ParameterOperand[])Enum.GetValues(typeof(ParameterOperand))).Where(x=>x!=ParameterOperand.Invalid);
         }
 
 

@@ -213,9 +213,9 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.ViewModel
         {
             if (!string.IsNullOrEmpty(clause.MetadataName))
                 return clause.MetadataName;
-            if (clause is LogicalClauseViewModel)
+            if (clause is LogicalClauseViewModel logicalClause)
             {
-                foreach(var cl in (clause as LogicalClauseViewModel)._clauses)
+                foreach(var cl in logicalClause._clauses)
                 {
                     string key = MetadataNameInDepth(cl);
                     if (!string.IsNullOrEmpty(key))
