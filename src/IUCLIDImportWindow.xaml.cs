@@ -254,7 +254,6 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard
 
             //----Task 1: Get all the UUID+CrDate+ModDate triplets from the server----
             ProgressBarIsIndeterminate = true;
-            bool existing = this.IsExistingInventoryName;
             ProgressBarVisibility = Visibility.Visible;
             ProgressBarLabelText = "Gathering available object UUIDs";
 
@@ -760,11 +759,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard
                     {
                         _vm.DataPointFiterVM.CombineStructureAndESRImport = true;
                         _vm.DataPointFiterVM.UseDataFilter = true;
-                        using (MemoryStream stream = new MemoryStream())
-                        {
-                            var fromstring = Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.ViewModel.BaseClauseViewModel.ReadFromString(data);
-                            _vm.DataPointFiterVM.Clause = fromstring;
-                        }
+                        _vm.DataPointFiterVM.Clause = BaseClauseViewModel.ReadFromString(data);
                     }
 
                     // The stored source has the form built by ConnectOptionsToServerURL, so host
@@ -843,7 +838,6 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard
             Stopwatch watch = new Stopwatch();
             watch.Start();
 
-            var dispObj = this.Dispatcher;
             // The filter flag and clause are captured now, while CombineStructureAndESRImport is
             // read each time a record is tested.
             bool useDataFilter = _vm.DataPointFiterVM.UseDataFilter;

@@ -251,8 +251,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
 				}
 				else if (dataValueESR.Value is decimal decimalValue)
 				{
-					var doubleFromDecimal = (double)decimalValue;
-					return new ToolboxData(doubleFromDecimal, DataQualifier.eq, NoUnit.UnknownDataType);
+					return new ToolboxData((double)decimalValue, DataQualifier.eq, NoUnit.UnknownDataType);
 				}
 				else
 				{

@@ -24,7 +24,6 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
 			var stringDescription = dataPoint.Metadata.DescriptionObject.StringDescription as Dictionary<string, IStringMetaData>;
 
 			var metadataBoxed = dataPoint.Metadata.DescriptionObject.StringDescription.Select(x => new TextData(x.Value.Name, x.Value.Value)).ToList();
-			var oldlabels = metadataBoxed.Select(x => x.Label).ToList();
 
 			// The hack changes the list in place; its entries replace every earlier metadata
 			// entry.

@@ -263,14 +263,12 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
         /// <returns></returns>
         public static CompositionRecord<AbstractSubstance<string, string>, string> ToCompositionRecord(this Additive additive, Iuclid6RestApiClient client, string compositionUUID, string substanceUUID, string dossierUUID)
         {
-            CompositionRecord<AbstractSubstance<string, string>, string> record = new CompositionRecord<AbstractSubstance<string, string>, string>(RestAPIClientTools.KeyToUUID(additive.ReferenceSubstance).ToInputSubstance(client, dossierUUID, substanceUUID, compositionUUID));
-            return record;
+            return new CompositionRecord<AbstractSubstance<string, string>, string>(RestAPIClientTools.KeyToUUID(additive.ReferenceSubstance).ToInputSubstance(client, dossierUUID, substanceUUID, compositionUUID));
         }
 
-        public static CompositionRecord<AbstractSubstance<string, string>, string> ToCompositionRecord(this Impurity additive, Iuclid6RestApiClient client, string compositionUUID, string substanceUUID, string dossierUUID)
+        public static CompositionRecord<AbstractSubstance<string, string>, string> ToCompositionRecord(this Impurity impurity, Iuclid6RestApiClient client, string compositionUUID, string substanceUUID, string dossierUUID)
         {
-            CompositionRecord<AbstractSubstance<string, string>, string> record = new CompositionRecord<AbstractSubstance<string, string>, string>(RestAPIClientTools.KeyToUUID(additive.ReferenceSubstance).ToInputSubstance(client, dossierUUID, substanceUUID, compositionUUID));
-            return record;
+            return new CompositionRecord<AbstractSubstance<string, string>, string>(RestAPIClientTools.KeyToUUID(impurity.ReferenceSubstance).ToInputSubstance(client, dossierUUID, substanceUUID, compositionUUID));
         }
 
         /// <summary>
@@ -283,8 +281,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
         {
             // Indexer lookup: it throws KeyNotFoundException for a UUID that is not in the
             // substance's reference substances.
-            var record = substance.ReferenceSubstances[UUID];
-            return record;
+            return substance.ReferenceSubstances[UUID];
         }
 
         /// <summary>
