@@ -288,14 +288,14 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard
                     //Filter based on the test file
                     if (testUUIDs != null)
                     {
-                        HashSet<string> uuidsHasSet = new HashSet<string>();
+                        HashSet<string> uuidsOnServer = new HashSet<string>();
 
-                        testMaterialIDs.Select(x => x.Key.KeyToUUID()).ToList().ForEach(x => uuidsHasSet.Add(x));
-                        refSubstIDs.Select(x => x.Key.KeyToUUID()).ToList().ForEach(x => uuidsHasSet.Add(x));
-                        substIDs.Select(x => x.Key.KeyToUUID()).ToList().ForEach(x => uuidsHasSet.Add(x));
-                        dossierIDs.Select(x => x.Key.KeyToUUID()).ToList().ForEach(x => uuidsHasSet.Add(x));
+                        testMaterialIDs.Select(x => x.Key.KeyToUUID()).ToList().ForEach(x => uuidsOnServer.Add(x));
+                        refSubstIDs.Select(x => x.Key.KeyToUUID()).ToList().ForEach(x => uuidsOnServer.Add(x));
+                        substIDs.Select(x => x.Key.KeyToUUID()).ToList().ForEach(x => uuidsOnServer.Add(x));
+                        dossierIDs.Select(x => x.Key.KeyToUUID()).ToList().ForEach(x => uuidsOnServer.Add(x));
                         
-                        var UUIDsThatAreNotPresent = testUUIDs.Where(uuid => !uuidsHasSet.Contains(uuid));
+                        var UUIDsThatAreNotPresent = testUUIDs.Where(uuid => !uuidsOnServer.Contains(uuid));
 
                         if (UUIDsThatAreNotPresent.Any())
                         {
@@ -381,7 +381,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard
             bool importAll = UUIDsToImport.ImportAll;
             // The set holds AsString keys, so the selection below must compare x.AsString() and
             // not the bare UUID.
-            var UUIDsToImportDict = importAll ? null : new HashSet<string>(UUIDsToImport.ToImportIDs.Select(x=>x.AsString()));
+            var UUIDsToImportSet = importAll ? null : new HashSet<string>(UUIDsToImport.ToImportIDs.Select(x=>x.AsString()));
 
             if (importAll)
             {
@@ -403,7 +403,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard
 
             // When importAll is true the set is null and is never read, because the ||
             // short-circuits.
-            List<IUCLIDmodified> objectsList = initialCheck.Where(x => importAll || UUIDsToImportDict.Contains(x.AsString())).ToList();
+            List<IUCLIDmodified> objectsList = initialCheck.Where(x => importAll || UUIDsToImportSet.Contains(x.AsString())).ToList();
 
             //----Task 3: Collect objects from the server mostly one request per one object----
             ProgressBarLabelText = "Importing...";
@@ -615,7 +615,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard
                                 (substance?.Endpoints ?? new List<TedraEndpoint>()).SelectMany(x => 
                                 {
                                     var transportableEndpointStudyRecord = WSTypesToTransportableTypes.ToTransportable(x, opt.Item1 + ":" + opt.Item2,
-                                        referenceuUUID => substance.Literature[referenceuUUID.KeyToUUID()], dossierUUID,
+                                        referenceUUID => substance.Literature[referenceUUID.KeyToUUID()], dossierUUID,
                                         logger,
                                         testMaterialUUID => testMaterialUUIDToInputSubstance(substance, dossierUUID, substanceUUID, testMaterialUUID, iuclidVersion, referenceSubstanceUUIDToInputSubstance)
                                         ).ToList();
@@ -626,10 +626,10 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard
                                     // The list holds the records for which dataFilter returns
                                     // true, and only these are sent. The difference is counted as
                                     // filtered out.
-                                    var thrownOut = transportableEndpointStudyRecord.Where(dataFilter).ToList();
-                                    if(thrownOut.Count < transportableEndpointStudyRecord.Count) Interlocked.Add(ref stats.ToolboxDataPointThrownoutDueToFilterCount, transportableEndpointStudyRecord.Count - thrownOut.Count);
+                                    var passedFilter = transportableEndpointStudyRecord.Where(dataFilter).ToList();
+                                    if(passedFilter.Count < transportableEndpointStudyRecord.Count) Interlocked.Add(ref stats.ToolboxDataPointThrownoutDueToFilterCount, transportableEndpointStudyRecord.Count - passedFilter.Count);
 
-                                    return thrownOut;
+                                    return passedFilter;
                                 }).ToList()
                             );
                         

@@ -42,9 +42,9 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
 			if (!String.IsNullOrEmpty(plValue.Other))
 			{
 				//other was specified
-				var theRest = int.TryParse(plValue.Code, out picklistId) ? IUCLID6PicklistsService.GetPicklistValue(phrasegroup, revision, picklistId) : null;
-				if (!String.IsNullOrEmpty(theRest) && theRest != "other:")
-					return theRest + " " + plValue.Other;
+				var phrase = int.TryParse(plValue.Code, out picklistId) ? IUCLID6PicklistsService.GetPicklistValue(phrasegroup, revision, picklistId) : null;
+				if (!String.IsNullOrEmpty(phrase) && phrase != "other:")
+					return phrase + " " + plValue.Other;
 				return plValue.Other;
 			}
 			else
@@ -68,9 +68,9 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
 			if (!String.IsNullOrEmpty(plValue.Other))
 			{
 				//other was specified - replace the placeholder by the actual value
-				var theRest = int.TryParse(plValue.Code, out picklistId) ? IUCLID6PicklistsService.GetPicklistValue(phrasegroupWithRevision, picklistId) : null;
-				if (!String.IsNullOrEmpty(theRest) && theRest != "other:")
-					return theRest + " " + plValue.Other;
+				var phrase = int.TryParse(plValue.Code, out picklistId) ? IUCLID6PicklistsService.GetPicklistValue(phrasegroupWithRevision, picklistId) : null;
+				if (!String.IsNullOrEmpty(phrase) && phrase != "other:")
+					return phrase + " " + plValue.Other;
 				return plValue.Other;
 			}
 			else
@@ -105,9 +105,9 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
 					//Scale picklists should be matched against scale units
 					//there should not be units that match a scale picklist name AND a standard unit
 					//as far as I know there are no standard units equal to scale picklist name
-					var mtbaseMName = IUCLID6Platform.IUCLIDPicklistToToolboxScaleName(mapping.Picklist);
-					var isscale = fg.CustomFamilies().FirstOrDefault(x => x.Name == mtbaseMName);
-					ui = isscale != null ? fg.Unit(mtbaseMName, unitName) : fg.Unit(unitName);
+					var scaleFamilyName = IUCLID6Platform.IUCLIDPicklistToToolboxScaleName(mapping.Picklist);
+					var scaleFamily = fg.CustomFamilies().FirstOrDefault(x => x.Name == scaleFamilyName);
+					ui = scaleFamily != null ? fg.Unit(scaleFamilyName, unitName) : fg.Unit(unitName);
 				}
 				else
 				{

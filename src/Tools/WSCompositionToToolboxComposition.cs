@@ -91,9 +91,9 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
             composition.DegreeOfPurity.UpperValue.ToNullableFloat());
 
             var substanceUUID = RestAPIClientTools.KeyToUUID(substance.Key);
-            // Passing compositionUUID has no effect because PrepareIUDLICIdsList clears it. The
+            // Passing compositionUUID has no effect because PrepareIUCLIDIdsList clears it. The
             // composition's ids stop at the substance.
-            var ids = PrepareIUDLICIdsList(dossierUUID, substanceUUID, compositionUUID, null);
+            var ids = PrepareIUCLIDIdsList(dossierUUID, substanceUUID, compositionUUID, null);
             foreach (var id in ids)
                 comp.AddIUCLIDId(id);
 
@@ -129,37 +129,37 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
             var comp = composition.DegreeOfPurity == null || composition.DegreeOfPurity.Purity == null || composition.DegreeOfPurity.Purity.Unit == null ? new Composition<AbstractSubstance<string, string>, string>(null, null, null) : new Composition<AbstractSubstance<string, string>, string>(ESRPropertyToToolboxData.ToToolboxString(composition.DegreeOfPurity.Purity.Unit, "N24 - v2.0"),
             composition.DegreeOfPurity.Purity.LowerValue.ToNullableFloat(),
             composition.DegreeOfPurity.Purity.UpperValue.ToNullableFloat());
-            var ids = PrepareIUDLICIdsList(dossierUUID, substanceUUID, composition.Key, null);
+            var ids = PrepareIUCLIDIdsList(dossierUUID, substanceUUID, composition.Key, null);
             foreach (var id in ids)
                 comp.AddIUCLIDId(id);
             if (composition.Additives != null && composition.Additives.Additives != null)
             {
                 // Entries with no ReferenceSubstance are skipped, because each one triggers a
                 // download by key through the REST client.
-                foreach (var addtive in composition.Additives.Additives.Where(record => record != null && record.ReferenceSubstance != null))
+                foreach (var additive in composition.Additives.Additives.Where(record => record != null && record.ReferenceSubstance != null))
                 {
-                    comp.AddAdditive(addtive.ToCompositionRecord(client, composition.Key, substanceUUID, dossierUUID));
+                    comp.AddAdditive(additive.ToCompositionRecord(client, composition.Key, substanceUUID, dossierUUID));
                 }
             }
             if (composition.Impurities != null && composition.Impurities.Impurities != null)
             {
-                foreach (var addtive in composition.Impurities.Impurities.Where(record=> record !=null && record.ReferenceSubstance !=null))
+                foreach (var impurity in composition.Impurities.Impurities.Where(record=> record !=null && record.ReferenceSubstance !=null))
                 {
-                    comp.AddImpurity(addtive.ToCompositionRecord(client, composition.Key, substanceUUID, dossierUUID));
+                    comp.AddImpurity(impurity.ToCompositionRecord(client, composition.Key, substanceUUID, dossierUUID));
                 }
             }
             if (composition.Constituents != null && composition.Constituents.Constituents != null)
             {
-                foreach (var addtive in composition.Constituents.Constituents.Where(record => record != null && record.ReferenceSubstance != null))
+                foreach (var constituent in composition.Constituents.Constituents.Where(record => record != null && record.ReferenceSubstance != null))
                 {
-                    comp.AddConstituent(addtive.ToCompositionRecord(client, composition.Key, substanceUUID, dossierUUID));
+                    comp.AddConstituent(constituent.ToCompositionRecord(client, composition.Key, substanceUUID, dossierUUID));
                 }
             }
 
             return comp;
         }
 
-        public static List<IUCLIDIdPathImp> PrepareIUDLICIdsList(string dossierUUID, string testMaterialUUID)
+        public static List<IUCLIDIdPathImp> PrepareIUCLIDIdsList(string dossierUUID, string testMaterialUUID)
         {
             var ids = new List<IIUCLIDId>();
             if (!string.IsNullOrEmpty(dossierUUID))
@@ -182,7 +182,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
             }
             return output;
         }
-        public static List<IUCLIDIdPathImp> PrepareIUDLICIdsList(string dossierUUID, string substanceUUID, string compositionUUID, string referenceSubstanceUUID)
+        public static List<IUCLIDIdPathImp> PrepareIUCLIDIdsList(string dossierUUID, string substanceUUID, string compositionUUID, string referenceSubstanceUUID)
         {
             // compositionUUID is always cleared here, so no Composition id ever enters the path,
             // whatever the caller passes. Paths therefore go from Dossier to Substance to
@@ -339,7 +339,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
 
             AddInventoryRecords(refSubst.InventoryList, inputSubstance);
 
-            var ids = PrepareIUDLICIdsList(dossierUUID, substanceUUID, compositionUUID, RestAPIClientTools.KeyToUUID(refSubst.Key));
+            var ids = PrepareIUCLIDIdsList(dossierUUID, substanceUUID, compositionUUID, RestAPIClientTools.KeyToUUID(refSubst.Key));
             foreach (var id in ids)
                 inputSubstance.AddIUCLIDId(id);
 
@@ -349,7 +349,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
 
         public static InputSubstance ToInputSubstance(this TestMaterial testMaterial, Iuclid6RestApiClient client, string dossierUUID, string substanceUUID, string iuclidVersion)
         {
-            // An empty compositionUUID is passed here. PrepareIUDLICIdsList ignores it in any case.
+            // An empty compositionUUID is passed here. PrepareIUCLIDIdsList ignores it in any case.
             return testMaterial.ToInputSubstance(referenceSubstanceUUID => referenceSubstanceUUID.ToInputSubstance(client, dossierUUID, substanceUUID, ""), dossierUUID);
         }
 
@@ -389,7 +389,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
 
             inputSubstance.SetIUCLIDntity(RestAPIClientTools.KeyToUUID(testMaterial.Key), IUCLIDIdType.TestMaterial, dossierUUID, testMaterial.Name);
 
-            var ids = PrepareIUDLICIdsList(dossierUUID, RestAPIClientTools.KeyToUUID(testMaterial.Key));
+            var ids = PrepareIUCLIDIdsList(dossierUUID, RestAPIClientTools.KeyToUUID(testMaterial.Key));
             foreach (var id in ids)
                 inputSubstance.AddIUCLIDId(id);
             return inputSubstance;
@@ -432,7 +432,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
                 AddInventoryRecords(invEntries, inputSubstance);
             }
 
-            var ids = PrepareIUDLICIdsList(dossierUUID, substanceUUID, compositionUUID, RestAPIClientTools.KeyToUUID(refSubst.Key));
+            var ids = PrepareIUCLIDIdsList(dossierUUID, substanceUUID, compositionUUID, RestAPIClientTools.KeyToUUID(refSubst.Key));
             foreach (var id in ids)
                 inputSubstance.AddIUCLIDId(id);
 

@@ -49,7 +49,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
                 {
                     inputSubstance = new InputSubstance(0, substance.Name.RemoveUnnamedInchiOrCAS(), "");
                     inputSubstance.SetIUCLIDntity(substanceUUID, IUCLIDIdType.Substance, dossierUUID, substance.Name);
-                    foreach (var id in WSCompositionToToolboxComposition.PrepareIUDLICIdsList(dossierUUID, substanceUUID, null, null))
+                    foreach (var id in WSCompositionToToolboxComposition.PrepareIUCLIDIdsList(dossierUUID, substanceUUID, null, null))
                         inputSubstance.AddIUCLIDId(id);
                 }
 
