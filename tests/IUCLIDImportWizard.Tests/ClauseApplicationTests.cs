@@ -6,7 +6,7 @@ using static Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.ViewModel.TextC
 
 namespace IUCLIDImportWizard.Tests
 {
-    /// <summary>Job 9: a data point is imported only when it meets the filter's clause.</summary>
+    /// <summary>A data point is imported only when it meets the filter's clause.</summary>
     public class ClauseApplicationTests
     {
         private static readonly TextClauseViewModel Reliable =

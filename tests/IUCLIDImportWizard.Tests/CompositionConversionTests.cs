@@ -11,7 +11,7 @@ using Connectivity = Toolbox.General.Substance.Connectivity;
 
 namespace IUCLIDImportWizard.Tests
 {
-    /// <summary>Job 10: IUCLID compositions and reference substances become Toolbox substances.</summary>
+    /// <summary>IUCLID compositions and reference substances become Toolbox substances.</summary>
     public class CompositionConversionTests
     {
         [Fact]

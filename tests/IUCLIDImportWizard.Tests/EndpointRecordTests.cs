@@ -9,7 +9,7 @@ using Xunit;
 
 namespace IUCLIDImportWizard.Tests
 {
-    /// <summary>Job 11: an endpoint study record becomes Toolbox data points, as the window converts it.</summary>
+    /// <summary>An endpoint study record becomes Toolbox data points, as the window converts it.</summary>
     public class EndpointRecordTests
     {
         private readonly List<string> _log = new List<string>();

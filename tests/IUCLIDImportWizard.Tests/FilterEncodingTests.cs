@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IUCLIDImportWizard.Tests
 {
-    /// <summary>Job 8: filters are stored in a database's metadata as SaveToString text.</summary>
+    /// <summary>Filters are stored in a database's metadata as SaveToString text.</summary>
     public class FilterEncodingTests
     {
         [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 namespace IUCLIDImportWizard.Tests
 {
     /// <summary>
-    /// Job 6: the simple data filter. Its phrase items arrive through the UI dispatcher, which does
+    /// The simple data filter. Its phrase items arrive through the UI dispatcher, which does
     /// not run here, so each test adds the items it checks.
     /// </summary>
     public class SimpleDataFilterTests

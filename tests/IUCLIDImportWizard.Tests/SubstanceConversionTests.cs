@@ -10,7 +10,7 @@ using Connectivity = Toolbox.General.Substance.Connectivity;
 
 namespace IUCLIDImportWizard.Tests
 {
-    /// <summary>Job 12: substances, dossiers and test materials become import packets, as the window converts them.</summary>
+    /// <summary>Substances, dossiers and test materials become import packets, as the window converts them.</summary>
     public class SubstanceConversionTests
     {
         private readonly List<string> _log = new List<string>();

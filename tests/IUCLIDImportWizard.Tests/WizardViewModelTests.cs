@@ -11,7 +11,7 @@ using Xunit;
 
 namespace IUCLIDImportWizard.Tests
 {
-    /// <summary>Jobs 1, 2 and 5: the wizard's view model, built with the host's services as MEF builds it.</summary>
+    /// <summary>The wizard's view model, built with the host's services as MEF builds it.</summary>
     public class WizardViewModelTests
     {
         private static IUCLIDImportWizardViewModel NewWizard(HostToolboxClientService client)
