@@ -1,3 +1,4 @@
+using System.Linq;
 using RENDALOR.SearchQueries.Parameter;
 using RENDALOR.Toolbox.CS.Declarations.Session.SessionAPIParameters.IUCLIDImport;
 using Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.ViewModel;
@@ -90,7 +91,7 @@ namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
                     }
                 case LogicalClauseViewModel.LogicalClauseType.NOT:
                     // NOT uses only the first child and throws if there is none.
-                    return !dataPoint.ApplyClause(System.Linq.Enumerable.First(clause._clauses));
+                    return !dataPoint.ApplyClause(clause._clauses.First());
                 default:
                     throw new System.NotSupportedException("Unsupported clause!");
             }
