@@ -7,7 +7,6 @@ using RENDALOR.Toolbox.HTReaderWriter.MappingHacks;
 using RENDALOR.Toolbox.HTReaderWriter.IUCLID6;
 using Toolbox.General.Data;
 using Toolbox.General.Metadata;
-using Toolbox.General.Substance.Data;
 
 namespace Toolbox.Client.WPFClient.Dialogs.IUCLIDImportWizard.Tools
 {
